@@ -38,7 +38,7 @@ namespace PelreVia
     public class BepinexPlugin : BaseUnityPlugin
     {
         /// <summary>
-        /// Uses the same Harmony instance as PInfo, so UnpatchSelf in OnDestroy removes only
+        /// Uses the same Harmony instance as PInfo, so UnpatchAll(harmony.Id) in OnDestroy removes only
         /// patches made under this GUID.
         /// </summary>
         private static readonly Harmony harmony = PInfo.harmony;
@@ -74,7 +74,7 @@ namespace PelreVia
 
         private void OnDestroy()
         {
-            harmony?.UnpatchSelf();
+            harmony?.UnpatchAll(harmony.Id);
         }
     }
 

@@ -1,3 +1,4 @@
+using LBoL.ConfigData;
 using LBoL.Core;
 using LBoL.Core.Units;
 using LBoL.Core.Cards;
