@@ -3,19 +3,19 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Linear, OutQuad }
+	public enum Ease { Linear, OutQuad }
 
-    public class Tweener
-    {
-        public Tweener SetEase(Ease ease) => this;
-    }
+	public class Tweener
+	{
+		public Tweener SetEase(Ease ease) => this;
+	}
 
-    public static class ShortcutExtensions
-    {
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
-        {
-            target.position = endValue;
-            return new Tweener();
-        }
-    }
+	public static class ShortcutExtensions
+	{
+		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
+		{
+			target.position = endValue;
+			return new Tweener();
+		}
+	}
 }

@@ -1,10 +1,10 @@
 // Stand-in for Yarn Spinner: the store of dialogue variables.
 namespace Yarn
 {
-    public interface IVariableStorage
-    {
-        void SetValue(string variableName, bool boolValue);
+	public interface IVariableStorage
+	{
+		void SetValue(string variableName, bool boolValue);
 
-        bool TryGetValue<T>(string variableName, out T result);
-    }
+		bool TryGetValue<T>(string variableName, out T result);
+	}
 }
