@@ -57,7 +57,7 @@ namespace LBoL.Base
 		public override int GetHashCode() => Amount;
 	}
 
-	public enum DamageType { Attack, Reaction, HpLose }
+	public enum DamageType { Attack, Reaction }
 
 	public struct DamageInfo
 	{
