@@ -27,7 +27,7 @@ namespace PelreVia.JadeBoxes
 		{
 			[HarmonyPatch(MethodType.Constructor, new Type[] { typeof(GameRunStartupParameters) })]
 			[HarmonyPostfix]
-			private static void ApplyBlankCardEffect(GameRunController __instance, GameRunStartupParameters startupParameters)
+			private static void ConvertExhibitManaToPhilosophy(GameRunController __instance, GameRunStartupParameters startupParameters)
 			{
 				if (__instance.HasJadeBox<RainbowCardsJadebox>())
 				{
