@@ -56,7 +56,7 @@ namespace PelreVia.Tests
 			var console = Console.Out;
 			var log = new StringWriter();
 			Console.SetOut(log);
-			var check = AccessTools.Method(AccessTools.Inner(typeof(NightOfNightmaresJadebox), "StartGamePanel_Patches"), "EnsureLongNightIsOn");
+			var check = AccessTools.Method(AccessTools.Inner(typeof(NightOfNightmaresJadebox), "StartGamePanel_Patches"), "RequireTroubleSizingForLongNight");
 			check.Invoke(null, new object[] { new StartGamePanel() });
 			Console.SetOut(console);
 			Assert.Contains("[Error  :PelreVia] Error while checking jadebox toggle", log.ToString());

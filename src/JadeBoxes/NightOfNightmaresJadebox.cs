@@ -143,19 +143,18 @@ namespace PelreVia.JadeBoxes
             /// </summary>
             [HarmonyPatch("Awake")]
             [HarmonyPostfix]
-            static void EnsureLongNightIsOn(StartGamePanel __instance)
+            static void RequireTroubleSizingForLongNight(StartGamePanel __instance)
             {
                 // A failure here is only logged, so the start panel still opens without the check.
                 try
                 {
-                    StartGamePanel sgp = __instance;
                     // When the jadebox has no toggle, FirstOrDefault yields a default pair whose
                     // Value is null, and no listener is added.
-                    var jt = sgp._jadeBoxToggles.FirstOrDefault((t) => t.Value.JadeBox is NightOfNightmaresJadebox).Value;
+                    var jt = __instance._jadeBoxToggles.FirstOrDefault((t) => t.Value.JadeBox is NightOfNightmaresJadebox).Value;
 
                     jt?.Toggle.onValueChanged.AddListener((bool b) =>
                     {
-                        if (jt.IsOn && (!sgp._puzzleToggles.TryGetValue(PuzzleFlag.TroubleSizing, out var pt) || !pt.Toggle.isOn))
+                        if (jt.IsOn && (!__instance._puzzleToggles.TryGetValue(PuzzleFlag.TroubleSizing, out var pt) || !pt.Toggle.isOn))
                             jt.Toggle.isOn = false;
                     });
                 }
