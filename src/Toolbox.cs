@@ -45,7 +45,7 @@ namespace PelreVia
         internal static IResourceSource embeddedSource = new EmbeddedSource(Assembly.GetExecutingAssembly());
         internal static TemplateSequenceTable sequenceTable = new(0);
 
-        internal static DirectorySource directorySource = new("nornenor.lbol.mods.toolbox", "");
+        internal static DirectorySource directorySource = new(PInfo.GUID, "");
 		internal static BatchLocalization jadeboxLoc = new(directorySource, typeof(JadeBoxTemplate), "Jadeboxes");
         internal static BatchLocalization seLoc = new(directorySource, typeof(StatusEffectTemplate), "StatusEffects");
 
