@@ -85,8 +85,10 @@ namespace PelreVia.Tests
 		public void MillennialRevelation_DrawsToAFullHandAtTurnStartOnly()
 		{
 			var battle = StartRun(new MillennialRevelationJadebox()).EnterBattle(new EnemyUnit());
-			for (var i = 0; i < 15; i++)
-				(i < 3 ? (Action<Card>)(card => battle.AddCardToHand(card)) : card => battle.AddCardToDrawZone(card, DrawZoneTarget.Bottom))(new NightMana1());
+			for (var i = 0; i < 3; i++)
+				battle.AddCardToHand(new NightMana1());
+			for (var i = 0; i < 12; i++)
+				battle.AddCardToDrawZone(new NightMana1(), DrawZoneTarget.Bottom);
 			battle.StartPlayerTurn();
 			Assert.Equal((10, 5), (battle.HandZone.Count, battle.DrawZone.Count));
 			battle.Draw();
